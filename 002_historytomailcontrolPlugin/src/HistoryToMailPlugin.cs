@@ -1,6 +1,7 @@
 using System;
 using Act.UI;
 using Act.UI.Core;
+using history_to_mail_controlButton;
 
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
