@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
@@ -24,6 +26,8 @@ namespace HistoryToMail.Tests
     {
         const string WriteMenu = "act-ui://com.act/application/menu/write";
 
+        static readonly string Draft = Path.GetTempPath() + "temp.eml";
+
         readonly ActApplication app = new ActApplication();
 
         /// <summary>A contact with a company, a static group and an opportunity of its own.</summary>
@@ -40,6 +44,23 @@ namespace HistoryToMail.Tests
             app.ActFramework.Groups.Records.Add(group);
             app.ActFramework.Opportunities.Records.Add(opportunity);
             return contact;
+        }
+
+        static string TempFile(string name, string content)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        static void AssertDraftHolds(params string[] parts)
+        {
+            string draft = File.ReadAllText(Draft);
+            Assert.StartsWith("X-Unsent: 1" + Environment.NewLine, draft);
+            foreach (string part in parts)
+                Assert.Contains(part, draft);
         }
 
         static MailForm OpenedMailForm()
@@ -151,11 +172,8 @@ namespace HistoryToMail.Tests
         public void HistoryAttachmentIsCopiedInUnderNameAfterLastBackslash()
         {
             Contact contact = AddContact("Anna Berg", "anna@example.com");
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(folder);
             // On Linux a backslash is part of the file name, so this real file is "docs\quote.txt".
-            string path = Path.Combine(folder, "docs\\quote.txt");
-            File.WriteAllText(path, "quote content");
+            string path = TempFile("docs\\quote.txt", "quote content");
 
             new history_to_mail_controlButton.SaveToActHistory(contact, app, "Anna Berg", "anna@example.com", "Quote", "", path);
 
@@ -177,6 +195,63 @@ namespace HistoryToMail.Tests
             Assert.True(SendClosingMessageBox(form));
             Assert.Empty(app.ActFramework.Histories.Records);
             Assert.True(form.Visible);
+            form.Close();
+        }
+    
+        [Fact]
+        public void DraftHoldsMessageWithUnsentHeaderFirst()
+        {
+            string attachment = TempFile("quote.txt", "quote content");
+
+            // Mono 6.8 cannot shell-open a file that is not a program: the draft is written, then
+            // opening it fails.
+            Assert.Throws<Win32Exception>(() => new history_to_mail_controlButton.EmailSaveAndSend(
+                "me@example.com", "anna@example.com", "boss@example.com", "bcc@example.com", "Your quote", "Dear Anna", attachment));
+
+            AssertDraftHolds("From: me@example.com", "To: anna@example.com", "Cc: boss@example.com", "Subject: Your quote",
+                "<span'>Dear Anna</span>", "filename=quote.txt", Convert.ToBase64String(Encoding.UTF8.GetBytes("quote content")));
+        }
+
+        [Fact]
+        public void DraftLeavesOutEmptyCcAndBcc()
+        {
+            Assert.Throws<Win32Exception>(() => new history_to_mail_controlButton.EmailSaveAndSend(
+                "me@example.com", "anna@example.com", "", "", "Your quote", "Dear Anna", TempFile("quote.txt", "")));
+
+            string draft = File.ReadAllText(Draft);
+            Assert.DoesNotContain("Cc:", draft);
+            Assert.DoesNotContain("Bcc:", draft);
+        }
+
+        [Fact]
+        public void DraftWithoutAttachmentThrowsBeforeAnyFileIsWritten()
+        {
+            File.Delete(Draft);
+
+            Assert.Throws<ArgumentException>(() => new history_to_mail_controlButton.EmailSaveAndSend(
+                "me@example.com", "anna@example.com", "", "", "Your quote", "Dear Anna", ""));
+
+            Assert.False(File.Exists(Draft));
+        }
+
+        [Fact]
+        public void SendWritesDraftFromFormBoxes()
+        {
+            MailForm form = new MailForm(AddContact("Anna Berg", "anna@example.com"), app);
+            form.Show();
+            form.textBox_toAddr.Text = "anna@example.com";
+            Fill(form, "textBox_fromAddr", "me@example.com");
+            Fill(form, "textBox_cc", "boss@example.com");
+            Fill(form, "textBox_subject", "Your quote");
+            Fill(form, "textBox_body", "Dear Anna");
+            Fill(form, "textBox_attachment", TempFile("quote.txt", "quote content"));
+            File.Delete(Draft);
+
+            // The message box shows the failure to open the draft under Mono 6.8 (see above).
+            Assert.True(SendClosingMessageBox(form));
+
+            AssertDraftHolds("From: me@example.com", "To: anna@example.com", "Cc: boss@example.com",
+                "Subject: Your quote", "<span'>Dear Anna</span>", "filename=quote.txt");
             form.Close();
         }
     }

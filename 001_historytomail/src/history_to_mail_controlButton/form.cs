@@ -104,6 +104,19 @@ namespace history_to_mail_controlButton
                     var binaryWriter = new System.IO.BinaryWriter(fileStream);
                     binaryWriter.Write(System.Text.Encoding.UTF8.GetBytes("X-Unsent: 1" + Environment.NewLine));
                 }
+                // Mono's System.dll has no MailWriter: there SmtpClient writes the message into a
+                // fresh pickup folder, and its one file is copied in after the header.
+                if (mailWriterType == null)
+                {
+                    string pickup = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                    Directory.CreateDirectory(pickup);
+                    using (var smtp = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = pickup })
+                        smtp.Send(message);
+                    byte[] mime = File.ReadAllBytes(Directory.GetFiles(pickup)[0]);
+                    fileStream.Write(mime, 0, mime.Length);
+                    Directory.Delete(pickup, true);
+                    return;
+                }
                 var mailWriter = mailWriterType.GetConstructor(
                         BindingFlags.Instance | BindingFlags.NonPublic,
                         null, new[] { typeof(System.IO.Stream) }, null)
