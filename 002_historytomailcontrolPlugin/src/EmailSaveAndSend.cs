@@ -59,6 +59,9 @@ namespace history_to_mail_controlPlugin
             // draft.
             string todraft = System.IO.Path.GetTempPath() + "temp.eml";
             MailUtility.Save(mail, todraft);
+            // Disposing the attachments closes the attachment file, which stays open until then;
+            // Mono's MailMessage.Dispose leaves attachments open, so they are disposed directly.
+            mail.Attachments.Dispose();
             System.Diagnostics.Process.Start(todraft);
 
         }

@@ -77,6 +77,9 @@ namespace history_to_mail_controlButton
             // overwrites the previous draft.
             string fileName = System.IO.Path.GetTempPath() + "temp.eml";
             message.Save(fileName, true);
+            // Disposing the attachments closes the attachment file, which stays open until then;
+            // Mono's MailMessage.Dispose leaves attachments open, so they are disposed directly.
+            message.Attachments.Dispose();
 
             System.Diagnostics.Process.Start(fileName);
 
