@@ -25,7 +25,7 @@ namespace history_to_mail_controlButton
         {
             try
             {
-                emialSupport(FromMail, email, cc,bcc,subject, body, attachment);
+                emailSupport(FromMail, email, cc,bcc,subject, body, attachment);
             }
             catch (Exception ex)
             {
@@ -37,7 +37,7 @@ namespace history_to_mail_controlButton
         /// Builds the message, writes it to a draft file and opens that file with whatever program
         /// Windows associates with .eml files; nothing is sent over SMTP here.
         /// </summary>
-        private void emialSupport(string FromMail, string email, string cc, string bcc, string subject, string body, string attachment)
+        private void emailSupport(string FromMail, string email, string cc, string bcc, string subject, string body, string attachment)
         {
             MailAddress to = new MailAddress(email);
 

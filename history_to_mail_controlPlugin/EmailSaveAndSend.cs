@@ -18,7 +18,7 @@ namespace history_to_mail_controlPlugin
             try
             {
 
-                emialSupport(FromMail, email, cc, bcc, subject, body, attachment);
+                emailSupport(FromMail, email, cc, bcc, subject, body, attachment);
 
             }
             catch (Exception e)
@@ -30,7 +30,7 @@ namespace history_to_mail_controlPlugin
         /// email, cc and bcc must each hold one address; an empty cc or bcc is skipped, but null
         /// makes Equals throw.
         /// </summary>
-        private void emialSupport(string FromMail, string email, string cc, string bcc, string subject, string body, string attachment)
+        private void emailSupport(string FromMail, string email, string cc, string bcc, string subject, string body, string attachment)
         {
             MailAddress sendTo = new MailAddress(email);
             MailMessage mail = new MailMessage();

@@ -33,10 +33,10 @@ namespace history_to_mail_controlPlugin
             // Register for events that will add\remove the menu item
             _actApp.AfterLogon += new EventHandler(AfterLogon);
             // Menu entry is tied to the logon session: added after logon, removed before logoff.
-            _actApp.BeforeLogoff += new EventHandler(BeforLogoff);
+            _actApp.BeforeLogoff += new EventHandler(BeforeLogoff);
         }
 
-        void BeforLogoff(object sender, EventArgs e)
+        void BeforeLogoff(object sender, EventArgs e)
         {
             RemoveMenuItem("act-ui://com.act/application/menu/write/history_to_mail_controlPlugin");
         }
@@ -91,14 +91,14 @@ namespace history_to_mail_controlPlugin
         /// Removes any existing item with the same URN first, so repeated logons do not add
         /// duplicate entries.
         /// </summary>
-        void AddMenuItem(string urn, string ManuText, CommandHandler Handler)
+        void AddMenuItem(string urn, string MenuText, CommandHandler Handler)
         {
             if ((AddMenuItemExists(urn)))
                 RemoveMenuItem(urn);
             CommandBarControl ControlMenu = _actApp.Explorer.CommandBarCollection["Connected Menus"]
                                                             .ControlCollection[GetParentControlURN(urn)];
 
-            CommandBarButton button = new CommandBarButton(ManuText, ManuText, null, urn, null, null) 
+            CommandBarButton button = new CommandBarButton(MenuText, MenuText, null, urn, null, null) 
             { DisplayStyle = CommandBarControl.ItemDisplayStyle.Text };
 
             // The command is registered under the URN so the button, which carries the same URN,
