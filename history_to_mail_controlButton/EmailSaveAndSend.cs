@@ -66,12 +66,11 @@ namespace history_to_mail_controlButton
             message.Subject = subject;
             message.IsBodyHtml = true;
 
-            message.Body = "<span'>"+body+ "</span>";;
+            message.Body = "<span'>"+body+ "</span>";
            
             // An attachment path is required; an empty or missing path throws before any file is
             // written.
-            System.Net.Mail.Attachment dd = new System.Net.Mail.Attachment(attachment);
-            message.Attachments.Add(dd);
+            message.Attachments.Add(new System.Net.Mail.Attachment(attachment));
 
             // The draft always goes to the same file name in the temp folder, so each call
             // overwrites the previous draft.
@@ -175,8 +174,7 @@ namespace history_to_mail_controlButton
         
             ContactList contactList = _actapp.ActFramework.Contacts.GetContactsByID(null, contactID);
 
-            // The cast throws when the contact has no company, because CompanyID is then null.
-            contactID = (Guid)con.CompanyID;
+            contactID = con.CompanyID;
             CompanyList companyList = _actapp.ActFramework.Companies.GetCompaniesByID(null, contactID);
 
             GroupList groupList = _actapp.ActFramework.Groups.GetGroupsByStaticContact(con, null);
@@ -196,8 +194,8 @@ namespace history_to_mail_controlButton
                 SupplementalFileManager sfm = _actapp.ActFramework.SupplementalFileManager;
                 // The file name is the text after the last backslash, for example
                 // "C:\docs\quote.pdf" gives "quote.pdf".
-                string[] a = Attachment.Split(new string[] { "\\" }, StringSplitOptions.None);
-                string filename = a[a.Length - 1];
+                string[] pathParts = Attachment.Split(new string[] { "\\" }, StringSplitOptions.None);
+                string filename = pathParts[pathParts.Length - 1];
                 Act.Framework.SupplementalFiles.Attachment att = sfm.CreateAttachment(AttachmentMate.History, Attachment, filename, false);
                 
                 type = _actapp.ActFramework.Histories.GetHistoryType("E-mail Sent");

@@ -103,7 +103,7 @@ namespace history_to_mail_controlPlugin
 
             // The command is registered under the URN so the button, which carries the same URN,
             // dispatches to the handler.
-            _actApp.RegisterCommand(urn, new CommandHandler(Handler), RegisterType.Normal);
+            _actApp.RegisterCommand(urn, Handler, RegisterType.Normal);
             ControlMenu.AddSubItem(button);
         }
         bool AddMenuItemExists(string urn)

@@ -103,9 +103,9 @@ namespace history_to_mail_controlPlugin
                 SupplementalFileManager sfm = _actapp.ActFramework.SupplementalFileManager;
                 // The file name is the text after the last backslash, e.g. "C:\docs\a.pdf" gives
                 // "a.pdf".
-                string[] fname = Attachment.Split(new string[] { "\\" }, StringSplitOptions.None);
-                string filenameName = fname[fname.Length - 1];
-                Attachment attachmentInstance = sfm.CreateAttachment(AttachmentMate.Note, Attachment, filenameName, false);
+                string[] pathParts = Attachment.Split(new string[] { "\\" }, StringSplitOptions.None);
+                string fileName = pathParts[pathParts.Length - 1];
+                Attachment attachmentInstance = sfm.CreateAttachment(AttachmentMate.Note, Attachment, fileName, false);
                 mailtype = _actapp.ActFramework.Histories.GetHistoryType("E-mail Sent");
                 history = _actapp.ActFramework.Histories.CreateHistory(
                        contactList,
